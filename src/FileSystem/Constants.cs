@@ -1,0 +1,7 @@
+namespace IXVEVO.Jarvis.DocProvider.FileSystem
+{
+    public static class Constants
+    {
+        public const string Files = "jarvisDocProviderFiles";
+    }
+}

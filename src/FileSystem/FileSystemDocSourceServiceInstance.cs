@@ -1,0 +1,37 @@
+using IXVEVO.Jarvis.ServiceRouting;
+using IXVEVO.Jarvis.Storage;
+using System;
+using System.Collections.Generic;
+
+namespace IXVEVO.Jarvis.DocProvider.FileSystem
+{
+    public class FileSystemDocSourceServiceInstance : DocSourceServiceInstance
+    {
+        internal FileSystemDocSourceServiceInstance(Service service, IDocSetManager docSetManager) : base(service, docSetManager) { }
+        protected FileSystemDocSourceServiceInstance(Service service) : base(service) { }
+
+        public async override void Launch(Dictionary<string, object> serviceLaunchOptions = null, TransitionType? transitionType = null, object parentView = null, IServicePresentationDelegate servicePresentationDelegate = null)
+        {
+            base.Launch(serviceLaunchOptions, transitionType, parentView, servicePresentationDelegate);
+
+            if (serviceLaunchOptions != null && serviceLaunchOptions.TryGetValue(Constants.Files, out var files))
+            {
+                if (files is IReadOnlyList<string> filesDict)
+                {
+                    foreach (var filePath in filesDict)
+                    {
+                        var resultDocSet = ResultDocSet;
+                        var doc = await FileSystemDoc.CreateFromPath(filePath);
+                        resultDocSet.AddDoc(doc);
+                    }
+                }
+            }
+        }
+
+        public void AddDoc(HPFile file = null)
+        {
+            var doc = FileSystemDoc.Create(file);
+            base.AddDoc(doc);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXVEVO.Jarvis.DocProvider
+{
+    public interface IDocTransformerServiceInstanceDelegate
+    {
+        bool ShouldCloneSourceDocSet { get; }
+    }
+}
