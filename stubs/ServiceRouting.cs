@@ -12,23 +12,11 @@ namespace IXVEVO.Jarvis.ServiceRouting
     public abstract class Service
     {
         /// <summary>
-        /// Makes a service with its identifier and name.
+        /// Makes a service with its identifier and name, which nothing here reads.
         /// </summary>
         protected Service(string serviceId, string name)
         {
-            ServiceId = serviceId;
-            Name = name;
         }
-
-        /// <summary>
-        /// The service identifier.
-        /// </summary>
-        public string ServiceId { get; }
-
-        /// <summary>
-        /// The service name.
-        /// </summary>
-        public string Name { get; }
 
         /// <summary>
         /// Makes a new instance of the service.
@@ -46,7 +34,6 @@ namespace IXVEVO.Jarvis.ServiceRouting
         /// </summary>
         protected ServiceInstance(Service service)
         {
-            Service = service;
             Id = Guid.NewGuid().ToString();
         }
 
@@ -54,11 +41,6 @@ namespace IXVEVO.Jarvis.ServiceRouting
         /// The instance identifier.
         /// </summary>
         public string Id { get; }
-
-        /// <summary>
-        /// The service this instance runs.
-        /// </summary>
-        public Service Service { get; }
 
         /// <summary>
         /// The options the instance was launched with.

@@ -46,17 +46,11 @@ namespace IXVEVO.Jarvis.WebViewCore
     public class PluginMethodAttribute : Attribute
     {
         /// <summary>
-        /// Marks a method with how it returns, such as <c>promise</c>.
+        /// Marks a method with how it returns, such as <c>promise</c>, which nothing here reads.
         /// </summary>
         public PluginMethodAttribute(string returnType)
         {
-            ReturnType = returnType;
         }
-
-        /// <summary>
-        /// How the method returns.
-        /// </summary>
-        public string ReturnType { get; }
     }
 
     /// <summary>
