@@ -105,7 +105,7 @@ namespace IXVEVO.Jarvis.DocProvider.Example
             }
             catch (Exception e)
             {
-                Print(new { rejected = (e.InnerException ?? e).Message });
+                Print(new { rejected = e.Message });
                 return;
             }
             Print(call.IsResolved ? call.Result : (object) new { pending = true });

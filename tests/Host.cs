@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using IXVEVO.Jarvis.DocProvider.Plugin;
 using IXVEVO.Jarvis.EventService;
 using IXVEVO.Jarvis.ServiceRouting;
 using IXVEVO.Jarvis.WebViewCore;
