@@ -70,7 +70,7 @@ namespace IXVEVO.Jarvis.DocProvider.Tests
         {
             var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
             File.WriteAllText(path, "hello");
-            var options = new Dictionary<string, object> { [FileSystem.Constants.Files] = new List<string> { path } };
+            var options = new Dictionary<string, object> { [FileSystem.Constants.Files] = new List<string> { path + ".missing", path } };
 
             var instance = Host.Open<FileSystemDocSourceServiceInstance>(new FileSystemDocSourceService(), options);
 

@@ -60,7 +60,9 @@ namespace IXVEVO.Jarvis.DocProvider.Tests
                 Host.Open<ServiceInstance>(new DocSourceService(), WithSet("unknown")),
                 Host.Open<ServiceInstance>(new DocDestinationService(), WithSet("unknown")),
                 Host.Open<ServiceInstance>(new DocTransformerService(), WithSet("unknown")),
-                Host.Open<ServiceInstance>(new DocTransformerService())
+                Host.Open<ServiceInstance>(new DocTransformerService()),
+                Host.Open<ServiceInstance>(new FileSystem.FileSystemDocSourceService(),
+                    new Dictionary<string, object> { ["jarvisDocSetId"] = "unknown", [FileSystem.Constants.Files] = new List<string> { System.IO.Path.GetTempFileName() } })
             };
 
             Assert.All(launches, instance =>

@@ -1,5 +1,6 @@
 using IXVEVO.Jarvis.ServiceRouting;
 using IXVEVO.Jarvis.Storage;
+using IXVEVO.Jarvis.WebViewCore;
 using System;
 using System.Collections.Generic;
 
@@ -21,8 +22,15 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
                     foreach (var filePath in filesDict)
                     {
                         var resultDocSet = ResultDocSet;
-                        var doc = await FileSystemDoc.CreateFromPath(filePath);
-                        resultDocSet.AddDoc(doc);
+                        try
+                        {
+                            var doc = await FileSystemDoc.CreateFromPath(filePath);
+                            resultDocSet?.AddDoc(doc);
+                        }
+                        catch (Exception e)
+                        {
+                            Log.E("FileSystemDocSourceServiceInstance", e.Message, e);
+                        }
                     }
                 }
             }
