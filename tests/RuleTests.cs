@@ -154,6 +154,17 @@ namespace IXVEVO.Jarvis.DocProvider.Tests
         }
 
         [Fact]
+        public async Task AddCallsAnswerAnErrorWhenThePageHasNoServiceToAddTo()
+        {
+            var source = Host.Open<ServiceInstance>(new DocSourceService());
+
+            AssertError(await Host.Call(null, p => p.AddDocToResultDocSet, "{\"fileName\":\"a.txt\",\"mediaType\":\"text/plain\",\"data\":\"aGVsbG8=\"}"),
+                "docSetNotFound", "no doc provider service instance");
+            AssertError(await Host.Call(source, p => p.AddDocsToResultDocSet, "{\"newDocsPaths\":[\"/tmp/a.txt\"]}"),
+                "docSetNotFound", "no file-system doc source service instance");
+        }
+
+        [Fact]
         public async Task RemoveDocsFromResultDocSetRemovesNothingWhenAnIdIsNotInTheSet()
         {
             var source = JobTests.SourceWithDoc(out var doc);

@@ -61,6 +61,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 {
                     var jsObject = CreateJsObject(docSet);
                     await call.Success(jsObject);
+                    return;
                 }
             }
 
@@ -182,6 +183,10 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 var jsObject = CreateJsObject(doc);
                 await call.Success(jsObject);
             }
+            else
+            {
+                await ReturnError(DocProviderErrorType.DocSetNotFound, "no doc provider service instance found", call);
+            }
         }
 
         [PluginMethod("promise")]
@@ -221,6 +226,11 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
                     serviceInstance.AddDoc(file);
                 }
+            }
+            else
+            {
+                await ReturnError(DocProviderErrorType.DocSetNotFound, "no file-system doc source service instance found", call);
+                return;
             }
 
             if (error.IsEmpty())
