@@ -120,10 +120,9 @@ namespace IXVEVO.Jarvis.DocProvider
         /// <param name="resultData">A communication way from service calling side to destination service.</param>
         public override void Close(ServiceClosedReason reason, bool closeServiceStack = false, Dictionary<string, object> resultData = null)
         {
-            // Ownership is decided by whether the options contain the key, not by whether launch
-            // created the set. A present but empty id creates a set that this check still treats
-            // as not owned.
-            if (ServiceOptions == null || !ServiceOptions.ContainsKey("jarvisDocSetId"))
+            // Ownership follows the same test as Launch: only a non-empty string id means the set
+            // was passed in. A missing, empty or non-string id means launch created the set.
+            if (ServiceOptions == null || !(ServiceOptions.TryGetValue("jarvisDocSetId", out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
             {
                 // A set this instance created is dropped on any close other than Success. A set
                 // passed in by id is never removed here.

@@ -112,9 +112,9 @@ namespace IXVEVO.Jarvis.DocProvider
         /// <param name="resultData">A communication way from service calling side to source service.</param>
         public override void Close(ServiceClosedReason reason, bool closeServiceStack = false, Dictionary<string, object> resultData = null)
         {
-            // Ownership depends on whether the key is present in the options. A set that was
-            // passed in is never removed.
-            if (ServiceOptions == null || !ServiceOptions.ContainsKey("jarvisDocSetId"))
+            // Ownership follows the same test as Launch: only a non-empty string id means the set
+            // was passed in, and a set that was passed in is never removed.
+            if (ServiceOptions == null || !(ServiceOptions.TryGetValue("jarvisDocSetId", out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
             {
                 if (reason != ServiceClosedReason.Success)
                 {

@@ -20,7 +20,7 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
 
         public string MediaType => _fileInfo.MediaType;
         public string FileName => _fileInfo.Name;
-        public int? SizeInBytes => (int?) _fileInfo.Size;
+        public int? SizeInBytes => _fileInfo.Size <= int.MaxValue ? (int?) _fileInfo.Size : null;
         public int? NumberOfPages { get; }
 
         public string Uri { get; set; }
