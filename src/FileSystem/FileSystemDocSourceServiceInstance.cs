@@ -21,11 +21,10 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
                 {
                     foreach (var filePath in filesDict)
                     {
-                        var resultDocSet = ResultDocSet;
                         try
                         {
                             var doc = await FileSystemDoc.CreateFromPath(filePath);
-                            resultDocSet?.AddDoc(doc);
+                            base.AddDoc(doc);
                         }
                         catch (Exception e)
                         {
