@@ -79,7 +79,7 @@ namespace IXVEVO.Jarvis.DocProvider
             // Only a non-empty string counts as an existing set id. A missing key, null, an empty
             // string or a non-string value all fall through to creating a new set.
             if (serviceLaunchOptions != null && 
-                serviceLaunchOptions.TryGetValue("jarvisDocSetId", out var id) && 
+                serviceLaunchOptions.TryGetValue(Constants.DocSetIdKey, out var id) && 
                 id is string docSetId && 
                 !string.IsNullOrEmpty(docSetId))
             {
@@ -122,7 +122,7 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             // Ownership follows the same test as Launch: only a non-empty string id means the set
             // was passed in. A missing, empty or non-string id means launch created the set.
-            if (ServiceOptions == null || !(ServiceOptions.TryGetValue("jarvisDocSetId", out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
+            if (ServiceOptions == null || !(ServiceOptions.TryGetValue(Constants.DocSetIdKey, out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
             {
                 // A set this instance created is dropped on any close other than Success. A set
                 // passed in by id is never removed here.
@@ -149,12 +149,12 @@ namespace IXVEVO.Jarvis.DocProvider
                     : new Dictionary<string, object>();
                 
                 // Any jarvisDocSetId the caller passed in is overwritten with the actual set id.
-                resultData["jarvisDocSetId"] = SourceDocSet.Id;
+                resultData[Constants.DocSetIdKey] = SourceDocSet.Id;
 
                 // This compares counts only, not ids. With 3 docs in the set and 3 sent ids,
                 // sentDocsIds is left out even if a sent id was later removed or sent twice.
                 if (SourceDocSet.Docs.Count != SentDocsIds.Count) {
-                    resultData["sentDocsIds"] = SentDocsIds.ToArray();
+                    resultData[Constants.SentDocsIdsKey] = SentDocsIds.ToArray();
                 }
             }
             

@@ -77,7 +77,7 @@ namespace IXVEVO.Jarvis.DocProvider
             // Only a non-empty string counts as an existing set id. Anything else falls through to
             // creating a new set.
             if (serviceLaunchOptions != null && 
-                serviceLaunchOptions.TryGetValue("jarvisDocSetId", out var id) && 
+                serviceLaunchOptions.TryGetValue(Constants.DocSetIdKey, out var id) && 
                 id is string docSetId && 
                 !string.IsNullOrEmpty(docSetId))
             {
@@ -114,7 +114,7 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             // Ownership follows the same test as Launch: only a non-empty string id means the set
             // was passed in, and a set that was passed in is never removed.
-            if (ServiceOptions == null || !(ServiceOptions.TryGetValue("jarvisDocSetId", out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
+            if (ServiceOptions == null || !(ServiceOptions.TryGetValue(Constants.DocSetIdKey, out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
             {
                 if (reason != ServiceClosedReason.Success)
                 {
@@ -135,7 +135,7 @@ namespace IXVEVO.Jarvis.DocProvider
                     : new Dictionary<string, object>();
                 // The id reported back is the set actually used, and it replaces any value the
                 // caller supplied.
-                resultData["jarvisDocSetId"] = SourceDocSet.Id;
+                resultData[Constants.DocSetIdKey] = SourceDocSet.Id;
             }
             
             // The base close runs last so that it receives the result data.

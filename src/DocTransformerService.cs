@@ -123,7 +123,7 @@ namespace IXVEVO.Jarvis.DocProvider
             // The source id is always reported, even when a failure removes the result set.
             if (SourceDocSet?.Id != null)
             {
-                resultData["sourceJarvisDocSetId"] = SourceDocSet.Id;
+                resultData[Constants.SourceDocSetIdKey] = SourceDocSet.Id;
             }
             if (ResultDocSet?.Id != null)
             {
@@ -139,7 +139,7 @@ namespace IXVEVO.Jarvis.DocProvider
                 {
                     // On success, or when the result set is the source itself, the result id is
                     // reported.
-                    resultData["jarvisDocSetId"] = ResultDocSet.Id;
+                    resultData[Constants.DocSetIdKey] = ResultDocSet.Id;
                 }
             }
             
@@ -149,7 +149,7 @@ namespace IXVEVO.Jarvis.DocProvider
         private DocSet GetSourceDocSet(Dictionary<string, object> serviceLaunchOptions)
         {
             if (serviceLaunchOptions != null && 
-                serviceLaunchOptions.TryGetValue("jarvisDocSetId", out var id) && 
+                serviceLaunchOptions.TryGetValue(Constants.DocSetIdKey, out var id) && 
                 id is string docSetId && 
                 !string.IsNullOrEmpty(docSetId))
             {
@@ -167,7 +167,7 @@ namespace IXVEVO.Jarvis.DocProvider
         }
 
         private bool GetCreateNewDocSetFlag(Dictionary<string, object> serviceLaunchOptions) => serviceLaunchOptions != null &&
-                                                                                               serviceLaunchOptions.TryGetValue("createNewDocSet", out var value) &&
+                                                                                               serviceLaunchOptions.TryGetValue(Constants.CreateNewDocSetKey, out var value) &&
                                                                                                value is bool boolean &&
                                                                                                boolean;
     }

@@ -23,8 +23,8 @@ namespace IXVEVO.Jarvis.DocProvider
             // Doc events carry docSetId and docId, while set events use the key "id".
             var eventData = new EventData
             {
-                {"docSetId", docSetId},
-                {"docId", docId}
+                {Constants.EventDataDocSetIdKey, docSetId},
+                {Constants.EventDataDocIdKey, docId}
             };
             // Publishing failures are swallowed, so a change to a set never fails because an event
             // could not be delivered.
@@ -42,8 +42,8 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             var eventData = new EventData
             {
-                {"docSetId", docSetId},
-                {"docId", docId}
+                {Constants.EventDataDocSetIdKey, docSetId},
+                {Constants.EventDataDocIdKey, docId}
             };
             try
             {
