@@ -15,9 +15,9 @@ namespace IXVEVO.Jarvis.DocProvider
         /// </summary>
         public static (string docSetId, string docId) Decode(string resource)
         {
-            var defineSegments = resource.Split(separator: new[] {'/'});
-            return (docSetId: defineSegments[defineSegments.Length - 2],
-                docId: defineSegments[defineSegments.Length - 1]);
+            var segments = resource.Split(separator: new[] {'/'});
+            return (docSetId: segments[segments.Length - 2],
+                docId: segments[segments.Length - 1]);
         }
     }
 }

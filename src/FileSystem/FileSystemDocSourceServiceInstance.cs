@@ -17,9 +17,9 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
 
             if (serviceLaunchOptions != null && serviceLaunchOptions.TryGetValue(Constants.Files, out var files))
             {
-                if (files is IReadOnlyList<string> filesDict)
+                if (files is IReadOnlyList<string> filePaths)
                 {
-                    foreach (var filePath in filesDict)
+                    foreach (var filePath in filePaths)
                     {
                         try
                         {
