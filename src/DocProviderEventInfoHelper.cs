@@ -9,6 +9,6 @@ namespace IXVEVO.Jarvis.DocProvider
         /// Expects extraData to be a Dictionary holding a jarvisDocSetId string. A missing key or a
         /// different shape throws at runtime.
         /// </summary>
-        public static string GetDocSetId(this EventInfo eventInfo) => (string) ((Dictionary<string, object>) (dynamic) eventInfo.eventData["extraData"])[Constants.DocSetIdKey];
+        public static string GetDocSetId(this EventInfo eventInfo) => (string) ((Dictionary<string, object>) eventInfo.eventData["extraData"])[Constants.DocSetIdKey];
     }
 }

@@ -23,8 +23,7 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
                     {
                         try
                         {
-                            var doc = await FileSystemDoc.CreateFromPath(filePath);
-                            base.AddDoc(doc);
+                            base.AddDoc(await FileSystemDoc.CreateFromPath(filePath));
                         }
                         catch (Exception e)
                         {
@@ -37,8 +36,7 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
 
         public void AddDoc(HPFile file = null)
         {
-            var doc = FileSystemDoc.Create(file);
-            base.AddDoc(doc);
+            base.AddDoc(FileSystemDoc.Create(file));
         }
     }
 }

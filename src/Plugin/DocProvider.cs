@@ -46,9 +46,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
             var docSet = _docSetManager.GetDocSet(docSetId);
 
-            var jsObject = CreateJsObject(docSet);
-
-            await call.Success(jsObject);
+            await call.Success(CreateJsObject(docSet));
         }
 
         [PluginMethod("promise")]
@@ -59,8 +57,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 var docSet = serviceInstance.ResultDocSet;
                 if (docSet != null)
                 {
-                    var jsObject = CreateJsObject(docSet);
-                    await call.Success(jsObject);
+                    await call.Success(CreateJsObject(docSet));
                     return;
                 }
             }
@@ -100,8 +97,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 return;
             }
 
-            var jsObject = CreateJsObject(docData);
-            await call.Success(jsObject);
+            await call.Success(CreateJsObject(docData));
         }
 
         [PluginMethod("promise")]
@@ -180,8 +176,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 var doc = new InMemoryDoc(docData.FileName, docData.MediaType, bytes);
 
                 serviceInstance.AddDoc(doc);
-                var jsObject = CreateJsObject(doc);
-                await call.Success(jsObject);
+                await call.Success(CreateJsObject(doc));
             }
             else
             {
@@ -235,8 +230,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
             if (error.IsEmpty())
             {
-                var jsObject = CreateJsObject(serviceInstance.ResultDocSet);
-                await call.Success(jsObject);
+                await call.Success(CreateJsObject(serviceInstance.ResultDocSet));
             }
             else
             {
@@ -346,15 +340,12 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task ReturnError(DocProviderErrorType type, string reason, PluginCall call)
         {
-            var jsObject = new JSObject();
-
-            await call.Success(jsObject.Put("errorType", type.GetDescription()).Put("reason", reason));
+            await call.Success(new JSObject().Put("errorType", type.GetDescription()).Put("reason", reason));
         }
 
         private JSObject CreateJsObject(object managedObject)
         {
-            var jObject = JObject.FromObject(managedObject, _jsonSerializer);
-            return new JSObject(jObject);
+            return new JSObject(JObject.FromObject(managedObject, _jsonSerializer));
         }
 
         private bool TryGetDocProviderServiceInstance(out DocProviderServiceInstance serviceInstance)
