@@ -78,10 +78,7 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             // Only a non-empty string counts as an existing set id. A missing key, null, an empty
             // string or a non-string value all fall through to creating a new set.
-            if (serviceLaunchOptions != null && 
-                serviceLaunchOptions.TryGetValue(Constants.DocSetIdKey, out var id) && 
-                id is string docSetId && 
-                !string.IsNullOrEmpty(docSetId))
+            if (TryGetDocSetId(serviceLaunchOptions, out var docSetId))
             {
                 // A lookup failure ends the launch right here. Any exception from the manager
                 // counts, not only DocSetNotFoundException.
@@ -122,7 +119,7 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             // Ownership follows the same test as Launch: only a non-empty string id means the set
             // was passed in. A missing, empty or non-string id means launch created the set.
-            if (ServiceOptions == null || !(ServiceOptions.TryGetValue(Constants.DocSetIdKey, out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
+            if (!TryGetDocSetId(ServiceOptions, out _))
             {
                 // A set this instance created is dropped on any close other than Success. A set
                 // passed in by id is never removed here.

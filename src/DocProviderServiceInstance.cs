@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using IXVEVO.Jarvis.ServiceRouting;
 
 namespace IXVEVO.Jarvis.DocProvider
@@ -26,6 +27,19 @@ namespace IXVEVO.Jarvis.DocProvider
         }
 
         internal IDocSetManager DocSetManager { get; }
+
+        /// <summary>
+        /// Only a non-empty string under <c>jarvisDocSetId</c> counts as the id of an existing set
+        /// that was passed in; launch and close both decide by this test.
+        /// </summary>
+        /// <param name="options">The service options, or null.</param>
+        /// <param name="docSetId">The set identifier, where there is one.</param>
+        /// <returns>Whether the options hold a set identifier.</returns>
+        protected static bool TryGetDocSetId(Dictionary<string, object> options, out string docSetId)
+        {
+            docSetId = options != null && options.TryGetValue(Constants.DocSetIdKey, out var id) ? id as string : null;
+            return !string.IsNullOrEmpty(docSetId);
+        }
 
         /// <summary>
         /// Adds a document into the result document set.

@@ -76,10 +76,7 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             // Only a non-empty string counts as an existing set id. Anything else falls through to
             // creating a new set.
-            if (serviceLaunchOptions != null && 
-                serviceLaunchOptions.TryGetValue(Constants.DocSetIdKey, out var id) && 
-                id is string docSetId && 
-                !string.IsNullOrEmpty(docSetId))
+            if (TryGetDocSetId(serviceLaunchOptions, out var docSetId))
             {
                 try
                 {
@@ -114,7 +111,7 @@ namespace IXVEVO.Jarvis.DocProvider
         {
             // Ownership follows the same test as Launch: only a non-empty string id means the set
             // was passed in, and a set that was passed in is never removed.
-            if (ServiceOptions == null || !(ServiceOptions.TryGetValue(Constants.DocSetIdKey, out var id) && id is string docSetId && !string.IsNullOrEmpty(docSetId)))
+            if (!TryGetDocSetId(ServiceOptions, out _))
             {
                 if (reason != ServiceClosedReason.Success)
                 {

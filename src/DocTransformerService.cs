@@ -148,10 +148,7 @@ namespace IXVEVO.Jarvis.DocProvider
 
         private DocSet GetSourceDocSet(Dictionary<string, object> serviceLaunchOptions)
         {
-            if (serviceLaunchOptions != null && 
-                serviceLaunchOptions.TryGetValue(Constants.DocSetIdKey, out var id) && 
-                id is string docSetId && 
-                !string.IsNullOrEmpty(docSetId))
+            if (TryGetDocSetId(serviceLaunchOptions, out var docSetId))
             {
                 try
                 {
